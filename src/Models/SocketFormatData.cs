@@ -1,0 +1,6 @@
+namespace SoundAgent.Models
+{
+    public class SocketFormatData
+    {
+    }
+}
