@@ -16,6 +16,11 @@ namespace SoundAgent.KKMService {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         AllowAfterZReport = 3,
     }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="KkmDepartmentSetting", Namespace="http://schemas.datacontract.org/2004/07/KKMService")]
+    public partial class KkmDepartmentSetting : object {
+    }
 }
 
 namespace SoundAgent.Models {

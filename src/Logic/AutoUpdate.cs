@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using AutoUpdaterDotNET;
 using HtmlAgilityPack;
 using NLog;
+using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 
 namespace SoundAgent.Logic
 {
