@@ -48,6 +48,7 @@ namespace System.Speech.Synthesis
     public sealed class SpeechSynthesizer : IDisposable
     {
         private string _Voice;
+        private ReadOnlyCollection<InstalledVoice> _Voices;
 
         /// <summary>0 to 100; 100 is espeak-ng's normal amplitude.</summary>
         public int Volume { get; set; } = 100;
@@ -56,6 +57,9 @@ namespace System.Speech.Synthesis
 
         public ReadOnlyCollection<InstalledVoice> GetInstalledVoices()
         {
+            // Read once: SelectVoice looks the name up in the same list.
+            if (_Voices != null)
+                return _Voices;
             var voices = new List<InstalledVoice>();
             // Columns: Pty Language Age/Gender VoiceName File Other-languages, after a heading line.
             string[] lines = RunEspeak("--voices", null).Split('\n');
@@ -77,7 +81,8 @@ namespace System.Speech.Synthesis
                 VoiceGender gender = columns[2].EndsWith("F") ? VoiceGender.Female : columns[2].EndsWith("M") ? VoiceGender.Male : VoiceGender.NotSet;
                 voices.Add(new InstalledVoice(new VoiceInfo(columns[3], culture, gender, columns[4])));
             }
-            return voices.AsReadOnly();
+            _Voices = voices.AsReadOnly();
+            return _Voices;
         }
 
         public void SelectVoice(string name)
