@@ -47,7 +47,7 @@ namespace SoundAgent
 
                     Application.Exit();
                     Application.DoEvents();
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                 }
 
                 Application.Run(new SettingsForm());
@@ -69,9 +69,11 @@ namespace SoundAgent
 
         private static void SetupAutostart()
         {
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
-            // Does nothing if the Run key cannot be opened.
-            rk?.SetValue("SoundAgent", GetStarupLinkPath());
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
+            {
+                // Does nothing if the Run key cannot be opened.
+                rk?.SetValue("SoundAgent", GetStarupLinkPath());
+            }
         }
 
         public static string GetStarupLinkPath()

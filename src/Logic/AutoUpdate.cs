@@ -82,7 +82,7 @@ namespace SoundAgent.Logic
         private static readonly Logger _Logger = LogManager.GetCurrentClassLogger();
         public static void Worker()
         {
-            string localPath = "sound";
+            string localPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "sound");
             string urlSounds = "";
             if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["AutoUpdateSoundUrl"]))
             {
@@ -118,7 +118,7 @@ namespace SoundAgent.Logic
                         foreach (HtmlNode anchor in links)
                         {
                             string url = anchor.GetAttributeValue("href", "");
-                            if (url.IndexOf("/") == -1)
+                            if (url.IndexOfAny(new[] { '/', '\\' }) == -1)
                             {
                                 string[] sizeSplitted = anchor.NextSibling.InnerText.Trim().Split(' ');
                                 string sizeString = sizeSplitted[sizeSplitted.Length - 1];

@@ -25,6 +25,10 @@ namespace SoundAgent.Logic
         private System.Timers.Timer? m_timerEcho = null;
         private readonly string m_kkm = "";
         private string m_uniqIdMessage = "";
+        // Принятые, но ещё не разобранные данные и декодер, хранящий символ, разрезанный между чтениями
+        private readonly StringBuilder m_received = new StringBuilder();
+        private readonly Decoder m_decoder = Encoding.UTF8.GetDecoder();
+        private readonly object m_lockSend = new object();
 
         private readonly Action<ResponseSample, Action<bool>> d_MessageReceivedCallback;
         private Thread? m_thread = null;
@@ -140,28 +144,32 @@ namespace SoundAgent.Logic
         {
             ResponseSample? message = null;
             byte[] buffer = new byte[2048];
-            // Считываем поток до конца, пока есть данные в stream
-            StringBuilder messageData = new StringBuilder();
+            // Считываем поток, пока в принятых данных нет конца сообщения; данные после него ждут следующего вызова
+            StringBuilder messageData = m_received;
             int bytes = -1;
-            do
+            while (messageData.ToString().IndexOf("\n") == -1 && bytes != 0)
             {
                 // Читаем данные из клиента до тех пор, пока в потоке есть данные
                 bytes = sslStream.Read(buffer, 0, buffer.Length);
-                Decoder decoder = Encoding.UTF8.GetDecoder();
-                char[] chars = new char[decoder.GetCharCount(buffer, 0, bytes)];
-                decoder.GetChars(buffer, 0, bytes, chars, 0);
+                char[] chars = new char[m_decoder.GetCharCount(buffer, 0, bytes)];
+                m_decoder.GetChars(buffer, 0, bytes, chars, 0);
                 messageData.Append(chars);
             }
-            while (messageData.ToString().IndexOf("\n") == -1 && bytes != 0);
-            if (messageData.ToString() != "")
+            // Сервер закрыл соединение, и данных больше нет
+            if (bytes == 0 && messageData.Length == 0)
+                throw new IOException("Connection closed by server");
+            int end = messageData.ToString().IndexOf("\n");
+            string text = end == -1 ? messageData.ToString() : messageData.ToString(0, end);
+            messageData.Remove(0, end == -1 ? messageData.Length : end + 1);
+            if (text != "")
             {
                 try
                 {
-                    message = Newtonsoft.Json.JsonConvert.DeserializeObject<ResponseSample>(messageData.ToString());
+                    message = Newtonsoft.Json.JsonConvert.DeserializeObject<ResponseSample>(text);
                 }
                 catch (Exception ex)
                 {
-                    m_logger.Error(string.Format("Failed to decode JSON to object {0}, object: {1}", ex.Message, messageData));
+                    m_logger.Error(string.Format("Failed to decode JSON to object {0}, object: {1}", ex.Message, text));
                 }
                 return message;
             }
@@ -192,6 +200,7 @@ namespace SoundAgent.Logic
                 {
                     m_client = null;
                     m_sslStream = null;
+                    throw;
                 }
 
                 if (m_sslStream == null)
@@ -211,7 +220,11 @@ namespace SoundAgent.Logic
                 m_timerEcho.Elapsed += OnTimedEvent;
                 m_timerEcho.Start();
                 e_StatusConnected?.Invoke(this, true);
+                m_received.Clear();
+                m_decoder.Reset();
                 ReceiveMessage();
+                m_sslStream.Close();
+                m_client.Close();
             }
             catch (Exception ex)
             {
@@ -238,7 +251,11 @@ namespace SoundAgent.Logic
             if(m_sslStream != null)
             {
                 byte[] message = Encoding.UTF8.GetBytes(jsonRequest!);
-                m_sslStream!.Write(message, 0, message.Length);
+                // Эхо таймера и подтверждение из потока чтения пишут в один поток
+                lock (m_lockSend)
+                {
+                    m_sslStream!.Write(message, 0, message.Length);
+                }
             }
         }
 

@@ -113,6 +113,7 @@ namespace SoundAgent.Logic
                 var cts = new CancellationTokenSource();
                 cts.CancelAfter(TimeSpan.FromSeconds(5));
                 {
+                    _Client?.Dispose();
                     _Client = new ClientWebSocket();
                     var uri = new Uri(_Uri);
                     await _Client.ConnectAsync(uri, cts.Token);
@@ -143,10 +144,13 @@ namespace SoundAgent.Logic
             var buffer = new ArraySegment<byte>(new byte[8192]);
             WebSocketReceiveResult? result;
             StringBuilder sb = new StringBuilder();
+            // One decoder per message keeps a character split between chunks whole.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
             do
             {
                 result = Task.Run(() => _Client.ReceiveAsync(buffer, CancellationToken.None)).Result;
-                string message = Encoding.UTF8.GetString(buffer.Array, 0, result.Count);
+                char[] chars = new char[decoder.GetCharCount(buffer.Array, 0, result.Count)];
+                string message = new string(chars, 0, decoder.GetChars(buffer.Array, 0, result.Count, chars, 0));
 
                 if (result.CloseStatus.HasValue)
                 {                

@@ -157,13 +157,14 @@ namespace SoundAgent.Logic
                     var obj = JsonConvert.DeserializeObject<PlaySoundMessage>(json);
                     _Logger.Debug($"Receive play sound command: {json}");
                     // The answer is true as soon as the playback thread is started. It does not
-                    // mean the sound was found or played. A JSON error is only logged, and the
-                    // callback is not invoked.
+                    // mean the sound was found or played. A JSON error is logged and answered
+                    // with false.
                     result.Invoke(PlayBeepSound(obj));
                 }
                 catch (Exception ex)
                 {
                     _Logger.Error($"Error json parse: {ex}");
+                    result.Invoke(false);
                 }
             }
             else
