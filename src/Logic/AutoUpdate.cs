@@ -82,7 +82,8 @@ namespace SoundAgent.Logic
         private static readonly Logger _Logger = LogManager.GetCurrentClassLogger();
         public static void Worker()
         {
-            string localPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "sound");
+            string executingAssemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string localPath = Path.Combine(executingAssemblyFolder, "sound");
             string urlSounds = "";
             if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["AutoUpdateSoundUrl"]))
             {
@@ -90,7 +91,6 @@ namespace SoundAgent.Logic
             }
             if (urlSounds == "")
                 return;
-            string executingAssemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             Dictionary<string, string> localFiles = new Dictionary<string, string>();
             Dictionary<string, string> remoteFiles = new Dictionary<string, string>();
