@@ -72,11 +72,11 @@ namespace SoundAgent
             using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
             {
                 // Does nothing if the Run key cannot be opened.
-                rk?.SetValue("SoundAgent", GetStarupLinkPath());
+                rk?.SetValue("SoundAgent", GetStartupLinkPath());
             }
         }
 
-        public static string GetStarupLinkPath()
+        public static string GetStartupLinkPath()
         {
             return Assembly.GetExecutingAssembly().Location;
         }

@@ -28,8 +28,8 @@ namespace SoundAgent.Logic
             if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["AutoUpdateAuthDownload"]))
             {
                 string authDownload = ConfigurationManager.AppSettings["AutoUpdateAuthDownload"];
-                char delimeter = ':';
-                string[] result = authDownload.Split(delimeter);
+                char delimiter = ':';
+                string[] result = authDownload.Split(delimiter);
                 if(result.Length == 2)
                 {
                     _Logger.Debug("Auth download update: " + result[0]);

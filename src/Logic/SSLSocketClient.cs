@@ -40,8 +40,8 @@ namespace SoundAgent.Logic
             m_kkm = a_kkm;
             d_MessageReceivedCallback = a_messageReceivedCallback;
 
-            char delimeter = ':';
-            string[] splitted = a_connect.Split(delimeter);
+            char delimiter = ':';
+            string[] splitted = a_connect.Split(delimiter);
 
             if (splitted.Length < 2)
             {
