@@ -25,7 +25,7 @@ namespace SoundAgent
             _VersionLabel.Text = AppDeploymentHelper.GetAppVersion;
 
             _Worker = new Worker();
-            _Worker._QueueStateChanged += OnQueueStateChanged;
+            _Worker._ConnectionStateChanged += OnConnectionStateChanged;
             AutoUpdate.Check();
 
             // With a saved id the program connects and stays in the tray; without one the window
@@ -50,7 +50,7 @@ namespace SoundAgent
             base.SetVisibleCore(value);
         }
 
-        private void OnQueueStateChanged(object sender, EventArgs e)
+        private void OnConnectionStateChanged(object sender, EventArgs e)
         {
             try
             {

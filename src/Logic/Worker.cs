@@ -21,7 +21,7 @@ namespace SoundAgent.Logic
         private bool _StatusConnected;
 
         private static readonly Logger _Logger = LogManager.GetCurrentClassLogger();
-        public event EventHandler _QueueStateChanged;
+        public event EventHandler _ConnectionStateChanged;
 
         /// <summary>
         /// The interval is in seconds and defaults to 600. An unparsable or empty setting keeps
@@ -116,7 +116,7 @@ namespace SoundAgent.Logic
                 StartReconnectTimer();
             }
 
-            _QueueStateChanged?.Invoke(this, null);
+            _ConnectionStateChanged?.Invoke(this, null);
         }
 
 
@@ -133,7 +133,7 @@ namespace SoundAgent.Logic
             _SocketClient.eStatusConnected += (sender, e) =>
             {
                 _StatusConnected = e;
-                _QueueStateChanged?.Invoke(this, null);
+                _ConnectionStateChanged?.Invoke(this, null);
             };
         }
 
@@ -487,7 +487,7 @@ namespace SoundAgent.Logic
                     }
                 }
                 _ReconnectThread = null;
-                _QueueStateChanged?.Invoke(this, null);
+                _ConnectionStateChanged?.Invoke(this, null);
             });
             _ReconnectThread.Start();
         }
