@@ -145,22 +145,21 @@ namespace SoundAgent.Logic
             ResponseSample? message = null;
             byte[] buffer = new byte[2048];
             // Считываем поток, пока в принятых данных нет конца сообщения; данные после него ждут следующего вызова
-            StringBuilder messageData = m_received;
             int bytes = -1;
-            while (messageData.ToString().IndexOf("\n") == -1 && bytes != 0)
+            while (m_received.ToString().IndexOf("\n") == -1 && bytes != 0)
             {
                 // Читаем данные из клиента до тех пор, пока в потоке есть данные
                 bytes = sslStream.Read(buffer, 0, buffer.Length);
                 char[] chars = new char[m_decoder.GetCharCount(buffer, 0, bytes)];
                 m_decoder.GetChars(buffer, 0, bytes, chars, 0);
-                messageData.Append(chars);
+                m_received.Append(chars);
             }
             // Сервер закрыл соединение, и данных больше нет
-            if (bytes == 0 && messageData.Length == 0)
+            if (bytes == 0 && m_received.Length == 0)
                 throw new IOException("Connection closed by server");
-            int end = messageData.ToString().IndexOf("\n");
-            string text = end == -1 ? messageData.ToString() : messageData.ToString(0, end);
-            messageData.Remove(0, end == -1 ? messageData.Length : end + 1);
+            int end = m_received.ToString().IndexOf("\n");
+            string text = end == -1 ? m_received.ToString() : m_received.ToString(0, end);
+            m_received.Remove(0, end == -1 ? m_received.Length : end + 1);
             if (text != "")
             {
                 try
@@ -196,7 +195,7 @@ namespace SoundAgent.Logic
                     m_client = null;
                     m_sslStream = null;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     m_client = null;
                     m_sslStream = null;
@@ -250,11 +249,11 @@ namespace SoundAgent.Logic
                 return;
             if(m_sslStream != null)
             {
-                byte[] message = Encoding.UTF8.GetBytes(jsonRequest!);
+                byte[] message = Encoding.UTF8.GetBytes(jsonRequest);
                 // Эхо таймера и подтверждение из потока чтения пишут в один поток
                 lock (m_lockSend)
                 {
-                    m_sslStream!.Write(message, 0, message.Length);
+                    m_sslStream.Write(message, 0, message.Length);
                 }
             }
         }

@@ -96,13 +96,10 @@ namespace SoundAgent.Logic
 
         private void OnTimedEvent(Object? source, ElapsedEventArgs e)
         {
-
-            string request;
             if ((DateTime.Now - _LastTimeTimer) >= TimeSpan.FromMilliseconds(_PeriodEcho))
             {
                 _LastTimeTimer = DateTime.Now;
-                request = "2";
-                SendMessage(request);
+                SendMessage("2");
             }
         }
 

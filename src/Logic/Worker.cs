@@ -124,9 +124,7 @@ namespace SoundAgent.Logic
         {
             _Logger.Debug("Try connect service");
 
-            string address = Program.SocketServerAddress;
-            _SocketClient = new WebSocketClient(address, _AgentId,
-                (message, result) => OnReceivedSocketServer(message, result));
+            _SocketClient = new WebSocketClient(Program.SocketServerAddress, _AgentId, OnReceivedSocketServer);
 
             // The connection flag is written by the socket client's event, and IsConnected reads
             // it without a lock.
