@@ -99,7 +99,7 @@ namespace SoundAgent.Logic
             string[] files = Directory.GetFiles(localPath);
             foreach (string file in files)
             {
-                FileInfo fileInfo = new FileInfo(Path.Combine(executingAssemblyFolder, file));
+                FileInfo fileInfo = new FileInfo(file);
                 localFiles.Add(fileInfo.Name, fileInfo.Length.ToString());
             }
 
